@@ -510,7 +510,7 @@ public class PlaneController : MonoBehaviour {
 			blurBlades1[0].parent.gameObject.SetActive(true);
 			
 			foreach(Transform blade in blurBlades1) {
-				blade.Rotate(Vector3.forward*regularBladeSpeed*((propellerThrottle-0.05f)/0.35f)*Time.deltaTime, Space.Self);
+				blade.Rotate(Vector3.forward*blurBlades1Speed*((propellerThrottle-0.05f)/0.35f)*Time.deltaTime, Space.Self);
 			}
 		}
 		else {
@@ -519,7 +519,7 @@ public class PlaneController : MonoBehaviour {
 			blurBlades2[0].parent.gameObject.SetActive(true);
 			
 			foreach(Transform blade in blurBlades2) {
-				blade.Rotate(Vector3.forward*regularBladeSpeed*((propellerThrottle-0.4f)/0.45f)*Time.deltaTime, Space.Self);
+				blade.Rotate(Vector3.forward*blurBlades2Speed*((propellerThrottle-0.4f)/0.45f)*Time.deltaTime, Space.Self);
 			}
 		}
 	}
@@ -569,10 +569,9 @@ public class PlaneController : MonoBehaviour {
 			// crashes.
 			if(col.transform.tag != "RUNWAY" || (dot < -0.4f && localVelocity.z > 5) || (localVelocity.z >= takeOffSpeed/2 && dot <= -0.3f) || dot2 < 0.4f) {
 			
-				// These log thresholds differ slightly from the crash test above.
 				if(col.transform.tag != "RUNWAY")
 					Debug.Log("Not a runway, man...not a runway");
-				else if(dot < -0.3f && localVelocity.z > 5)
+				else if(dot < -0.4f && localVelocity.z > 5)
 					Debug.Log("Landed with your face!");
 				else if(localVelocity.z >= takeOffSpeed/2 && dot <= -0.3f)
 					Debug.Log("Plane wasn't horizontal enough");

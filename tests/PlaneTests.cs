@@ -179,8 +179,8 @@ public class PlaneTests : SceneTest {
 	
 	[Theory]
 	[InlineData(0.1f, 0, 20f)]
-	[InlineData(0.4f, 1, 20f)]
-	[InlineData(0.85f, 2, 20f)]
+	[InlineData(0.4f, 1, 10f)]
+	[InlineData(0.85f, 2, 2f)]
 	public void TheBladeSetForThePropellerThrottleIsShownAndSpins(float propeller, int shown, float degrees) {
 		plane.startThrottle = propeller;
 		Host.Run(50);
@@ -236,6 +236,7 @@ public class PlaneTests : SceneTest {
 	
 	[Theory]
 	[InlineData(30f, 0.1f, 0f, "Landed with your face!")]
+	[InlineData(20f, 0.5f, 0f, "Plane wasn't horizontal enough")]
 	[InlineData(0f, 0.1f, 80f, "against regulations")]
 	[InlineData(5f, 0.5f, 0f, null)]
 	public void EachRunwayRuleCrashesWithItsReason(float pitch, float throttle, float roll, string reason) {
