@@ -105,9 +105,14 @@ public class Example {
 		Transform t = plane.transform;
 		if(!plane.collider.enabled || !plane.frontWheels.Concat(plane.rearWheels).Any(w => w.isGrounded))
 			return false;
-		Collision col = new Collision { collider = OverRunway(t.position) ? runway : ground, contacts = new[] { new ContactPoint { point = new Vector3(t.position.x, 0, t.position.z) } } };
-		t.gameObject.SendMessage(touching ? "OnCollisionStay" : "OnCollisionEnter", col);
+		Collide(t, OverRunway(t.position) ? runway : ground, touching ? "OnCollisionStay" : "OnCollisionEnter");
 		return true;
+	}
+	
+	// Sends the plane a collision with this collider, touching the ground right below it.
+	public static void Collide(Transform plane, Collider other, string message) {
+		Collision col = new Collision { collider = other, contacts = new[] { new ContactPoint { point = new Vector3(plane.position.x, 0, plane.position.z) } } };
+		plane.gameObject.SendMessage(message, col);
 	}
 	
 	static void Main() {

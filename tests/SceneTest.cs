@@ -34,7 +34,5 @@ public abstract class SceneTest {
 		Host.Run(2);
 	}
 	
-	protected void Hit(Collider other, string message = "OnCollisionEnter") {
-		plane.gameObject.SendMessage(message, new Collision { collider = other, contacts = new[] { new ContactPoint { point = new Vector3(t.position.x, 0, t.position.z) } } });
-	}
+	protected void Hit(Collider other, string message = "OnCollisionEnter") => Example.Collide(t, other, message);
 }
