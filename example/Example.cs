@@ -149,9 +149,10 @@ public class Example {
 			if(crashedAt > 0 && respawnedAt < 0 && !PlaneController.crashed)
 				respawnedAt = now;
 			
-			if(i % 50 == 0 || respawnedAt > 0 && c.IsLanded())
+			bool landed = respawnedAt > 0 && c.IsLanded();
+			if(i % 50 == 0 || landed)
 				s.Print();
-			if(respawnedAt > 0 && c.IsLanded()) {
+			if(landed) {
 				Debug.Log("Landed");
 				break;
 			}
