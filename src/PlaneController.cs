@@ -110,7 +110,7 @@ public class PlaneController : MonoBehaviour {
 		centerOfMass = transform.FindChild("CenterOfMass").localPosition;
 		rigidbody.centerOfMass = centerOfMass;
 		
-		Screen.sleepTimeout = (int) SleepTimeout.NeverSleep;
+		Screen.sleepTimeout = SleepTimeout.NeverSleep;
 
 		// All three throttles start equal so the plane neither spools up nor brakes on the first
 		// step.
