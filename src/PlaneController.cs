@@ -291,20 +291,16 @@ public class PlaneController : MonoBehaviour {
 			float hit3 = 1;
 			float hit4 = 1;
 			
-			bool hitOn = frontWheels[0].GetGroundHit(out hit) ;
-			if(hitOn) {
+			if(frontWheels[0].GetGroundHit(out hit)) {
 				hit1 = (-frontWheels[0].transform.InverseTransformPoint(hit.point).y - frontWheels[0].radius) / frontWheels[0].suspensionDistance;
 			}
-			hitOn = frontWheels[1].GetGroundHit(out hit);
-			if(hitOn) {
+			if(frontWheels[1].GetGroundHit(out hit)) {
 				hit2 = (-frontWheels[1].transform.InverseTransformPoint(hit.point).y - frontWheels[1].radius) / frontWheels[1].suspensionDistance;
 			}
-			hitOn = rearWheels[0].GetGroundHit(out hit);
-			if(hitOn) {
+			if(rearWheels[0].GetGroundHit(out hit)) {
 				hit3 = (-rearWheels[0].transform.InverseTransformPoint(hit.point).y - rearWheels[0].radius) / rearWheels[0].suspensionDistance;
 			}
-			hitOn = rearWheels[1].GetGroundHit(out hit);
-			if(hitOn) {
+			if(rearWheels[1].GetGroundHit(out hit)) {
 				hit4 = (-rearWheels[1].transform.InverseTransformPoint(hit.point).y - rearWheels[1].radius) / rearWheels[1].suspensionDistance;
 			}	
 		
