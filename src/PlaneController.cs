@@ -43,7 +43,7 @@ public class PlaneController : MonoBehaviour {
 	public WheelCollider[] frontWheels;
 	public WheelCollider[] rearWheels;
 	
-	private Vector3 lastForce = Vector3.zero;
+	private Vector3 lastSetVelocity = Vector3.zero;
 	private float wheelSteer = 0;
 
 	public ParticleSystem[] crashParticles;
@@ -403,12 +403,12 @@ public class PlaneController : MonoBehaviour {
 		
 		// lift is the velocity the physics engine added beyond what was set last step, such as
 		// gravity or bumps. Only its vertical part is kept.
-		Vector3 lift = rigidbody.velocity - lastForce;
+		Vector3 lift = rigidbody.velocity - lastSetVelocity;
 		
-		if(lift.y < 0 && lastForce.y > 0) {
+		if(lift.y < 0 && lastSetVelocity.y > 0) {
 			// While falling after a climb, part of the last forward push cancels the drop, capped
 			// at zero so this never lifts the plane.
-			lift.y += lastForce.y * takeOffPower / (rigidbody.mass/10);
+			lift.y += lastSetVelocity.y * takeOffPower / (rigidbody.mass/10);
 			if(lift.y > 0) {
 				lift.y = 0;
 			}
@@ -416,8 +416,8 @@ public class PlaneController : MonoBehaviour {
 		
 		// Forward speed is set directly, with maxSpeed at full throttle. Other forces change only
 		// the vertical part.
-		lastForce = transform.forward * maxSpeed * throttle;			
-		rigidbody.velocity = lastForce + Vector3.up * lift.y;
+		lastSetVelocity = transform.forward * maxSpeed * throttle;			
+		rigidbody.velocity = lastSetVelocity + Vector3.up * lift.y;
 		
 		if(wheelSteer > 0.0f) {
 			if(horizontalTilt >= 0.0f) {
@@ -472,7 +472,7 @@ public class PlaneController : MonoBehaviour {
 		rigidbody.isKinematic = false;
 	
 		rigidbody.velocity = Vector3.zero;
-		lastForce = transform.forward * maxSpeed * saveThrot;
+		lastSetVelocity = transform.forward * maxSpeed * saveThrot;
 		throttle = idealThrottle = saveThrot;
 		
 		Renderer[] renderers = GetComponentsInChildren<Renderer>();
